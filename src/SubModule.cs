@@ -20,6 +20,7 @@ namespace Freelancer
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

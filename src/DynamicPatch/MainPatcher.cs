@@ -162,11 +162,12 @@ namespace Freelancer.DynamicPatch
                         {
                             return;
                         }
-                        // Announces only when the tactic changes. LastTacticUsed carries over
-                        // between decisions, so a repeated tactic stays silent.
-                        if (FreelanceStateKeeper.LastTacticUsed != ____currentTactic)
+                        // Announces only when the team's tactic changes: LastTacticUsed keeps the
+                        // player team's [0] and the allied team's [1] between decisions.
+                        int team = ___Team == Mission.Current.PlayerTeam ? 0 : 1;
+                        if (FreelanceStateKeeper.LastTacticUsed[team] != ____currentTactic)
                         {
-                            FreelanceStateKeeper.LastTacticUsed = ____currentTactic;
+                            FreelanceStateKeeper.LastTacticUsed[team] = ____currentTactic;
                             // The tactic's type name is the variation id for the text lookup, so
                             // every tactic class needs its own str_team_ai_tactic_text entry.
                             InformationManager.AddQuickInformation(GameTexts.FindText("str_team_ai_tactic_text", ____currentTactic.GetType().Name), 4000, ___Team.GeneralAgent.Character, "event:/ui/mission/horns/move");

@@ -13,7 +13,7 @@ namespace Freelancer.Static
     {
         public static bool IsFreelance = false;
         public static bool IsAttackerSide = false;
-        public static TacticComponent LastTacticUsed = null;
+        public static TacticComponent[] LastTacticUsed = new TacticComponent[2];
         public static IFaction RecruitedFaction = null;
         public static CharacterObject ResponsibleSergeant = null;
         /// <summary>
