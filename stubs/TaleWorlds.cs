@@ -197,7 +197,6 @@ namespace TaleWorlds.CampaignSystem
 
     public enum PlayerEncounterState
     {
-        Begin,
         FreeHeroes,
         End
     }
