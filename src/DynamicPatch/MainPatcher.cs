@@ -22,7 +22,7 @@ namespace Freelancer.DynamicPatch
     {
         //Codes to Diable Encouter menu intereactions 
         [HarmonyPatch(typeof(EncounterGameMenuBehavior), "game_menu_encounter_leave_on_condition")]
-        internal class Patch_game_menu_encounter_abandon_army_on_condition
+        internal class Patch_game_menu_encounter_leave_on_condition
         {
             /// <summary>
             /// Returning false skips the original condition, and the false __result hides the leave
@@ -39,7 +39,7 @@ namespace Freelancer.DynamicPatch
             }
         }
         [HarmonyPatch(typeof(EncounterGameMenuBehavior), "game_menu_join_encounter_leave_no_army_on_condition")]
-        internal class Patch_game_menu_join_encounter_leave_on_condition
+        internal class Patch_game_menu_join_encounter_leave_no_army_on_condition
         {
             public static bool Prefix(ref bool __result)
             {
@@ -303,7 +303,7 @@ namespace Freelancer.DynamicPatch
             }
         }
         [HarmonyPatch(typeof(PartyNameplateWidget), "UpdateNameplatesVisibility")]
-        internal class Patch_PNVMUpdate
+        internal class Patch_UpdateNameplatesVisibility
         {
             public static void Postfix(ref PartyNameplateWidget __instance)
             {
