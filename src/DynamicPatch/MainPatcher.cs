@@ -289,7 +289,7 @@ namespace Freelancer.DynamicPatch
                 {
                     // The null check comes first because an agent can be built without a
                     // character. Only the player's own agent takes the faction colours and banner.
-                    if (FreelanceStateKeeper.IsFreelance && !(agentBuildData.AgentCharacter == null) && agentBuildData.AgentCharacter.IsPlayerCharacter)
+                    if (FreelanceStateKeeper.IsFreelance && agentBuildData.AgentCharacter != null && agentBuildData.AgentCharacter.IsPlayerCharacter)
                     {
                         agentBuildData.ClothingColor1(FreelanceStateKeeper.RecruitedFaction.Color);
                         agentBuildData.ClothingColor2(FreelanceStateKeeper.RecruitedFaction.Color2);
