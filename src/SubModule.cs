@@ -1,4 +1,3 @@
-using System;
 using Freelancer.Behavior;
 using HarmonyLib;
 using TaleWorlds.CampaignSystem;
@@ -11,17 +10,10 @@ namespace Freelancer
     {
         protected override void OnSubModuleLoad()
         {
-            try
-            {
-                var harmony = new Harmony("com.example.freelance");
-                // PatchAll applies every [HarmonyPatch] class in this assembly, including all the
-                // nested patches in MainPatcher.
-                harmony.PatchAll();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            var harmony = new Harmony("com.example.freelance");
+            // PatchAll applies every [HarmonyPatch] class in this assembly, including all the
+            // nested patches in MainPatcher.
+            harmony.PatchAll();
         }
 
         protected override void OnGameStart(Game game, IGameStarter gameStarterObject)
